@@ -18,7 +18,7 @@ namespace BelriTor
         /// and written back with the invariant culture, so the decimal separator in the script is
         /// always a dot. For example, "12,5" under a comma-decimal culture becomes "12.5".
         /// </summary>
-        private static string pNumericLiteral(object oValue)
+        internal static string pNumericLiteral(object oValue)
         {
             decimal dValue;
             // NumberStyles.Float accepts a sign, a decimal point and an exponent but no thousands
