@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using BelriTor;
+using LORREVEXDefinitions;
 using MSSDUtils;
 
 namespace LORREVEXDatabase
@@ -21,15 +21,7 @@ namespace LORREVEXDatabase
         /// <summary>
         /// The parameters, one row each (PARName, PARValue). A caller may change a value at run time.
         /// </summary>
-        public static DataTable dtParameters = pReadParameters();
-
-        private static DataTable pReadParameters()
-        {
-            DataSet dsParameters = new DataSet();
-            using (Stream stParameters = typeof(cDatabase).Assembly.GetManifestResourceStream("Parameters.xml"))
-                dsParameters.ReadXml(stParameters);
-            return dsParameters.Tables["Parameter"];
-        }
+        public static DataTable dtParameters = cDefinitions.pReadShippedXml("Parameters.xml", "Parameter");
 
         /// <summary>
         /// Returns the value of a parameter as text, or "" when the parameters lack the name.

@@ -14,14 +14,17 @@ namespace LORREVEXDefinitions
         /// One row per field: FDTableID, FDFieldName (the bare name of the source column) and
         /// FDFieldType (text or number), in the order of each table's key.
         /// </summary>
-        public static DataTable dtFieldsDefs = pReadFieldsDefs();
+        public static DataTable dtFieldsDefs = pReadShippedXml("FieldsDefs.xml", "FieldDef");
 
-        private static DataTable pReadFieldsDefs()
+        /// <summary>
+        /// Reads a data file shipped inside the library and returns its table sTableName.
+        /// </summary>
+        internal static DataTable pReadShippedXml(string sFileName, string sTableName)
         {
-            DataSet dsFieldsDefs = new DataSet();
-            using (Stream stFieldsDefs = typeof(cDefinitions).Assembly.GetManifestResourceStream("FieldsDefs.xml"))
-                dsFieldsDefs.ReadXml(stFieldsDefs);
-            return dsFieldsDefs.Tables["FieldDef"];
+            DataSet dsData = new DataSet();
+            using (Stream stData = typeof(cDefinitions).Assembly.GetManifestResourceStream(sFileName))
+                dsData.ReadXml(stData);
+            return dsData.Tables[sTableName];
         }
 
         /// <summary>

@@ -37,6 +37,11 @@ namespace BelriTor.Tests
             return dtTable;
         }
 
+        private static DataTable pHeaderTable(string sTableID)
+        {
+            return pTable(sTableID, "EXR", "TPD", "SER", "NDC");
+        }
+
         private static DataTable pDocumentTable(string sTableID)
         {
             return pTable(sTableID, "EXR", "TPD", "SER", "NDC", "LIN");
@@ -126,13 +131,13 @@ namespace BelriTor.Tests
         [Fact]
         public void pDocumento_WritesHeaderLineTaxesPaymentsAndTheUpdate()
         {
-            DataRow drDCC = pTable("DCC", "EXR", "TPD", "SER", "NDC").Rows.Add("2026", "FAC", "A", "15");
+            DataRow drDCC = pHeaderTable("DCC").Rows.Add("2026", "FAC", "A", "15");
             DataRow drDCL = pDocumentTable("DCL").Rows.Add("2026", "FAC", "A", "15", "1");
             DataTable dtDCT = pDocumentTable("DCT");
             dtDCT.Rows.Add("2026", "FAC", "A", "15", "1");
             DataTable dtDCG = pDocumentTable("DCG");
             dtDCG.Rows.Add("2026", "FAC", "A", "15", "1");
-            DataRow drDCP = pTable("DCP", "EXR", "TPD", "SER", "NDC").Rows.Add("2026", "FAC", "A", "15");
+            DataRow drDCP = pHeaderTable("DCP").Rows.Add("2026", "FAC", "A", "15");
 
             string sScript = cSageX3.pDocumento(drDCC, new[] { drDCL }, dtDCT, dtDCG, new[] { drDCP }, null, out string sMsg);
 
@@ -147,11 +152,11 @@ namespace BelriTor.Tests
         [Fact]
         public void pRecibo_WritesHeaderLinePaymentsAndTheUpdate()
         {
-            DataRow drRCC = pTable("RCC", "EXR", "TPD", "SER", "NDC").Rows.Add("2026", "REC", "B", "3");
+            DataRow drRCC = pHeaderTable("RCC").Rows.Add("2026", "REC", "B", "3");
             DataRow drRCL = pDocumentTable("RCL").Rows.Add("2026", "REC", "B", "3", "1");
             DataTable dtRCI = pDocumentTable("RCI");
             dtRCI.Rows.Add("2026", "REC", "B", "3", "1");
-            DataRow drRCP = pTable("RCP", "EXR", "TPD", "SER", "NDC").Rows.Add("2026", "REC", "B", "3");
+            DataRow drRCP = pHeaderTable("RCP").Rows.Add("2026", "REC", "B", "3");
 
             string sScript = cSageX3.pRecibo(drRCC, new[] { drRCL }, new[] { drRCP }, dtRCI, null, out string sMsg);
 
@@ -166,11 +171,11 @@ namespace BelriTor.Tests
         [Fact]
         public void HeadersOfTheOtherCategory_AreRejected()
         {
-            DataRow drRCC = pTable("RCC", "EXR", "TPD", "SER", "NDC").Rows.Add("2026", "REC", "B", "3");
+            DataRow drRCC = pHeaderTable("RCC").Rows.Add("2026", "REC", "B", "3");
             Assert.Equal("", cSageX3.pDocumento(drRCC, new DataRow[0], null, null, null, null, out string sMsg));
             Assert.StartsWith("Erro de conferência de categoria de documento. Existem recibos", sMsg);
 
-            DataRow drDCC = pTable("DCC", "EXR", "TPD", "SER", "NDC").Rows.Add("2026", "FAC", "A", "15");
+            DataRow drDCC = pHeaderTable("DCC").Rows.Add("2026", "FAC", "A", "15");
             Assert.Equal("", cSageX3.pRecibo(drDCC, new DataRow[0], null, null, null, out sMsg));
             Assert.StartsWith("Erro de conferência de categoria de documento. Existem documentos", sMsg);
         }
@@ -182,7 +187,7 @@ namespace BelriTor.Tests
         [Fact]
         public void ChildRows_ReachOnlyTheLineWithTheirKey()
         {
-            DataRow drDCC = pTable("DCC", "EXR", "TPD", "SER", "NDC").Rows.Add("2026", "FAC", "A", "15");
+            DataRow drDCC = pHeaderTable("DCC").Rows.Add("2026", "FAC", "A", "15");
             DataTable dtDCL = pDocumentTable("DCL");
             dtDCL.Rows.Add("2026", "FAC", "A", "15", "1");
             dtDCL.Rows.Add("2026", "FAC", "A", "15", "2");
@@ -199,7 +204,7 @@ namespace BelriTor.Tests
                                  "INSERT INTO MSDCT", "UPDATE MSDCC SET" }, pHeads(sScript));
             Assert.Contains("VALUES ('2026', 'FAC', 'A', 15, 2, '7', ''", sScript.Split(sGO)[4]);
 
-            DataRow drRCC = pTable("RCC", "EXR", "TPD", "SER", "NDC").Rows.Add("2026", "REC", "B", "3");
+            DataRow drRCC = pHeaderTable("RCC").Rows.Add("2026", "REC", "B", "3");
             DataTable dtRCL = pDocumentTable("RCL");
             dtRCL.Rows.Add("2026", "REC", "B", "3", "1");
             dtRCL.Rows.Add("2026", "REC", "B", "3", "2");
@@ -218,7 +223,7 @@ namespace BelriTor.Tests
         [Fact]
         public void ANumberThatDoesNotParse_GivesAnEmptyScriptAndTheMessage()
         {
-            DataRow drDCC = pTable("DCC", "EXR", "TPD", "SER", "NDC").Rows.Add("2026", "FAC", "A", "15a");
+            DataRow drDCC = pHeaderTable("DCC").Rows.Add("2026", "FAC", "A", "15a");
             Assert.Equal("", cSageX3.pDocumento(drDCC, new DataRow[0], null, null, null, null, out string sMsg));
             Assert.Equal("Valor numérico inválido: 15a", sMsg);
         }
