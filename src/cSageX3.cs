@@ -285,13 +285,12 @@ namespace BelriTor
                         // Quotes are doubled because the key values are placed inside quoted
                         // literals of the filter expression. A value such as O'B becomes O''B.
                         DCTRows = dtDCT.Select(
-                            string.Format(sFilterDCT, new object[] { 
-                                                                  row["DCLEXR"].ToString().Replace("'", "''"), 
-                                                                  row["DCLTPD"].ToString().Replace("'", "''"), 
-                                                                  row["DCLSER"].ToString().Replace("'", "''"), 
-                                                                  row["DCLNDC"].ToString().Replace("'", "''"), 
-                                                                  row["DCLLIN"].ToString().Replace("'", "''")
-                                                                  }
+                            string.Format(sFilterDCT,
+                                          row["DCLEXR"].ToString().Replace("'", "''"), 
+                                          row["DCLTPD"].ToString().Replace("'", "''"), 
+                                          row["DCLSER"].ToString().Replace("'", "''"), 
+                                          row["DCLNDC"].ToString().Replace("'", "''"), 
+                                          row["DCLLIN"].ToString().Replace("'", "''")
                                          )
                         );
                         // Select returns an empty array, not null, when nothing matches, so a line
@@ -317,13 +316,12 @@ namespace BelriTor
                     if (dtDCG != null)
                     {
                         DCGRows = dtDCG.Select(
-                            string.Format(sFilterDCG, new object[] { 
-                                                                  row["DCLEXR"].ToString().Replace("'", "''"), 
-                                                                  row["DCLTPD"].ToString().Replace("'", "''"), 
-                                                                  row["DCLSER"].ToString().Replace("'", "''"), 
-                                                                  row["DCLNDC"].ToString().Replace("'", "''"), 
-                                                                  row["DCLLIN"].ToString().Replace("'", "''")
-                                                                  }
+                            string.Format(sFilterDCG,
+                                          row["DCLEXR"].ToString().Replace("'", "''"), 
+                                          row["DCLTPD"].ToString().Replace("'", "''"), 
+                                          row["DCLSER"].ToString().Replace("'", "''"), 
+                                          row["DCLNDC"].ToString().Replace("'", "''"), 
+                                          row["DCLLIN"].ToString().Replace("'", "''")
                                          )
                         );
                         if (DCGRows != null)
@@ -373,13 +371,11 @@ namespace BelriTor
                         + sTableFieldPrefix + "DCCSER_0 = '{2}' AND " 
                         + sTableFieldPrefix + "DCCNDC_0 = {3}";
                 
-                // An object[] is passed so the four key values are used as the Format arguments.
                 sSQL += string.Format(sStmt, 
-                                      new object[]{
-                                                    dtDCC["DCCEXR"].ToString().Replace("'", "''"),
-                                                    dtDCC["DCCTPD"].ToString().Replace("'", "''"),
-                                                    dtDCC["DCCSER"].ToString().Replace("'", "''"),
-                                                    pNumericLiteral(dtDCC["DCCNDC"])});
+                                      dtDCC["DCCEXR"].ToString().Replace("'", "''"),
+                                      dtDCC["DCCTPD"].ToString().Replace("'", "''"),
+                                      dtDCC["DCCSER"].ToString().Replace("'", "''"),
+                                      pNumericLiteral(dtDCC["DCCNDC"]));
                 sSQL += cStrings.sMSSSEP;
 
                 return sSQL;
@@ -442,12 +438,12 @@ namespace BelriTor
                     {
                         // The line's key values have their quotes doubled before they go into the
                         // filter, so a quote in a key cannot break the expression.
-                        RCIRows = dtRCI.Select(string.Format(sFilterRCI, new object[] { 
-                                                                                      row["RCLEXR"].ToString().Replace("'", "''"), 
-                                                                                      row["RCLTPD"].ToString().Replace("'", "''"),
-                                                                                      row["RCLSER"].ToString().Replace("'", "''"),
-                                                                                      row["RCLNDC"].ToString().Replace("'", "''"),
-                                                                                      row["RCLLIN"].ToString().Replace("'", "''")}));
+                        RCIRows = dtRCI.Select(string.Format(sFilterRCI,
+                                                             row["RCLEXR"].ToString().Replace("'", "''"), 
+                                                             row["RCLTPD"].ToString().Replace("'", "''"),
+                                                             row["RCLSER"].ToString().Replace("'", "''"),
+                                                             row["RCLNDC"].ToString().Replace("'", "''"),
+                                                             row["RCLLIN"].ToString().Replace("'", "''")));
                         if (RCIRows != null)
                         {
                             foreach (DataRow RCIrow in RCIRows)
@@ -494,11 +490,10 @@ namespace BelriTor
                         + sTableFieldPrefix + "RCCNDC_0 = {3}";
 
                 sSQL += string.Format(sStmt, 
-                                      new object[]{
-                                                    dtRCC["RCCEXR"].ToString().Replace("'", "''"),
-                                                    dtRCC["RCCTPD"].ToString().Replace("'", "''"),
-                                                    dtRCC["RCCSER"].ToString().Replace("'", "''"),
-                                                    pNumericLiteral(dtRCC["RCCNDC"])});
+                                      dtRCC["RCCEXR"].ToString().Replace("'", "''"),
+                                      dtRCC["RCCTPD"].ToString().Replace("'", "''"),
+                                      dtRCC["RCCSER"].ToString().Replace("'", "''"),
+                                      pNumericLiteral(dtRCC["RCCNDC"]));
                 sSQL += cStrings.sMSSSEP;                
 
                 return sSQL;
